@@ -191,8 +191,9 @@ namespace IPlayerDownloader
 
         public static string CalculateProgramIdFromUrl(string url)
         {
-            string programId = url.Replace("http://www.bbc.co.uk/iplayer/episode/", string.Empty);
-            if (programId.Contains("/"))
+            string episodeUrl = "http://www.bbc.co.uk/iplayer/episode/";
+            string programId = url.Replace(episodeUrl, string.Empty);
+            if (url.StartsWith(episodeUrl) && programId.Contains("/"))
                 programId = programId.Substring(0, programId.IndexOf("/"));
             else
                 programId = string.Empty;

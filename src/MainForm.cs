@@ -42,6 +42,70 @@ namespace IPlayerDownloader
 		}
 
 		/// <summary>
+		/// Adds the programme of the episode URL once; its row follows the download's status.
+		/// </summary>
+		private void btnAdd_Click(object sender, EventArgs e)
+		{
+			string programId = Download.CalculateProgramIdFromUrl(txtUrl.Text);
+			if (programId == string.Empty) {
+				MessageBox.Show(this, "Please enter an episode URL such as http://www.bbc.co.uk/iplayer/episode/<id>/<name>.", "Add", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				return;
+			}
+			if (_downloads.Contains(programId))
+				return;
+
+			Download download = new Download(programId);
+			download.StatusChanged += new EventHandler<DownloadEventArgs>(DownloadStatusChanged);
+			_downloads.Add(download);
+			ListViewItem item = new ListViewItem(new string[4]);
+			item.Name = programId;
+			item.Tag = download;
+			lvwDownloads.Items.Add(item);
+			ShowDownload(download);
+		}
+
+		private void btnRemove_Click(object sender, EventArgs e)
+		{
+			while (lvwDownloads.SelectedItems.Count > 0) {
+				ListViewItem item = lvwDownloads.SelectedItems[0];
+				_downloads.Remove(item.Name);
+				lvwDownloads.Items.Remove(item);
+			}
+		}
+
+		private void lvwDownloads_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			Download download = lvwDownloads.SelectedItems.Count > 0 ? (Download)lvwDownloads.SelectedItems[0].Tag : null;
+			txtSummary.Text = download != null ? download.Summary : string.Empty;
+			picImage.Image = null;
+			picImage.ImageLocation = download != null ? download.ImageUrl : null;
+		}
+
+		private void DownloadStatusChanged(object sender, DownloadEventArgs e)
+		{
+			ShowDownload(e.Download);
+		}
+
+		/// <summary>
+		/// Shows the download in its row; from another thread, on the window's thread.
+		/// </summary>
+		private void ShowDownload(Download download)
+		{
+			if (InvokeRequired) {
+				BeginInvoke(new Action<Download>(ShowDownload), download);
+				return;
+			}
+			ListViewItem item = lvwDownloads.Items[download.ProgramId];
+			if (item == null)
+				return;
+
+			item.SubItems[0].Text = string.IsNullOrEmpty(download.Title) ? download.ProgramId : download.Title;
+			item.SubItems[1].Text = download.Duration.ToString("HH:mm:ss");
+			item.SubItems[2].Text = download.Status.ToString();
+			item.SubItems[3].Text = download.Progress.ToString("0.0") + " %";
+		}
+
+		/// <summary>
 		/// Cancel leaves the settings as they were; OK saves them and applies the proxy at once.
 		/// </summary>
 		private void btnOptions_Click(object sender, EventArgs e)
@@ -143,6 +207,7 @@ namespace IPlayerDownloader
 			btnAdd.TabIndex = 2;
 			btnAdd.Text = "Add";
 			btnAdd.UseVisualStyleBackColor = true;
+			btnAdd.Click += new System.EventHandler(this.btnAdd_Click);
 			// 
 			// lvwDownloads
 			// 
@@ -162,6 +227,7 @@ namespace IPlayerDownloader
 			lvwDownloads.TabIndex = 3;
 			lvwDownloads.UseCompatibleStateImageBehavior = false;
 			lvwDownloads.View = System.Windows.Forms.View.Details;
+			lvwDownloads.SelectedIndexChanged += new System.EventHandler(this.lvwDownloads_SelectedIndexChanged);
 			// 
 			// colTitle
 			// 
@@ -214,6 +280,7 @@ namespace IPlayerDownloader
 			btnRemove.TabIndex = 6;
 			btnRemove.Text = "Remove";
 			btnRemove.UseVisualStyleBackColor = true;
+			btnRemove.Click += new System.EventHandler(this.btnRemove_Click);
 			// 
 			// btnStart
 			// 

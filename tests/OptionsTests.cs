@@ -14,7 +14,7 @@ namespace IPlayerDownloader.Tests
 
 		static void ChangeOptions(MainForm form, string port, string button)
 		{
-			Ui.AnswerNextDialog("Options", options => {
+			Ui.ChangeOptions(form, options => {
 				Ui.Type(options, "txtDownloadFolder", "/tmp/programmes");
 				Ui.Find<CheckBox>(options, "chkUseProxy").Checked = true;
 				Ui.Type(options, "txtAddress", "127.0.0.1");
@@ -23,9 +23,7 @@ namespace IPlayerDownloader.Tests
 				Ui.Find<CheckBox>(options, "chkPassword").Checked = true;
 				Ui.Type(options, "txtUsername", "jane");
 				Ui.Type(options, "txtPassword", "secret");
-				Ui.Click(options, button);
-			});
-			Ui.Click(form, "btnOptions");
+			}, button);
 		}
 
 		[Fact]

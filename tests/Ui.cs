@@ -54,6 +54,16 @@ namespace IPlayerDownloader.Tests
 			timer.Start();
 		}
 
+		/// <summary>Opens Options, lets change fill it in, then presses button (btnOK or btnCancel).</summary>
+		public static void ChangeOptions(MainForm form, Action<Form> change, string button)
+		{
+			AnswerNextDialog("Options", options => {
+				change(options);
+				Click(options, button);
+			});
+			Click(form, "btnOptions");
+		}
+
 		/// <summary>Keeps the window responsive until condition holds; fails after the timeout.</summary>
 		public static void WaitFor(Func<bool> condition, int seconds = 30)
 		{
