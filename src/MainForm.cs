@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using IPlayerDownloader.Properties;
 
@@ -10,6 +15,7 @@ namespace IPlayerDownloader
 	/// </summary>
 	public class MainForm : Form
 	{
+		private readonly object _runLock = new object();
 		private Downloads _downloads = new Downloads();
 		public Downloads Downloads {
 			get { return _downloads; }
@@ -73,12 +79,85 @@ namespace IPlayerDownloader
 			}
 		}
 
+		/// <summary>
+		/// Downloads the selected programmes that are new or failed, one after another, on a
+		/// background thread.
+		/// </summary>
+		private void btnStart_Click(object sender, EventArgs e)
+		{
+			_downloads.ResetRetryCount();
+			List<Download> selected = new List<Download>();
+			foreach (ListViewItem item in lvwDownloads.SelectedItems)
+				selected.Add((Download)item.Tag);
+			Settings settings = Settings.Default;
+			string arguments = "-S iplayer-dl -d \"" + settings.DownloadFolder + "\" ";
+			if (settings.UseProxy)
+				arguments += "-p " + settings.ProxyAddress + ":" + settings.ProxyPort + " ";
+
+			Thread worker = new Thread(delegate() {
+				foreach (Download download in selected) {
+					lock (_runLock) {
+						if (download.Status == DownloadStatus.None || download.Status == DownloadStatus.Failed)
+							RunDownload(download, arguments);
+					}
+				}
+			});
+			worker.IsBackground = true;
+			worker.Start();
+		}
+
+		/// <summary>
+		/// Runs iplayer-dl for the download, again while it is not available and has had fewer
+		/// than three tries.
+		/// </summary>
+		private void RunDownload(Download download, string arguments)
+		{
+			download.Status = DownloadStatus.Starting;
+			bool again;
+			do {
+				again = false;
+				using (RubyWrapper wrapper = new RubyWrapper()) {
+					wrapper.ProgramId = download.ProgramId;
+					wrapper.DownloadStart += delegate { download.Status = DownloadStatus.Dowloading; };
+					wrapper.Progress += delegate(object sender, ProgressChangedEventArgs e) {
+						download.Progress = e.ProgressPercentage / 10.0;
+						ShowDownload(download);
+					};
+					wrapper.DownloadComplete += delegate { download.Status = DownloadStatus.Complete; };
+					wrapper.DownloadNotAvailable += delegate {
+						download.RetryCount++;
+						again = download.RetryCount < 3;
+						if (!again)
+							download.Status = DownloadStatus.NotAvailable;
+					};
+					try {
+						wrapper.Run("ruby", arguments + download.ProgramId, 0);
+					} catch (Exception) {
+						again = false;
+						download.Status = DownloadStatus.Failed;
+					}
+				}
+			} while (again);
+		}
+
+		/// <summary>
+		/// Shows the selected download's summary and loads its image, through the proxy, in the
+		/// background.
+		/// </summary>
 		private void lvwDownloads_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			Download download = lvwDownloads.SelectedItems.Count > 0 ? (Download)lvwDownloads.SelectedItems[0].Tag : null;
 			txtSummary.Text = download != null ? download.Summary : string.Empty;
 			picImage.Image = null;
-			picImage.ImageLocation = download != null ? download.ImageUrl : null;
+			if (download == null || download.ImageUrl == null)
+				return;
+
+			WebClient client = new WebClient();
+			client.DownloadDataCompleted += delegate(object s, DownloadDataCompletedEventArgs args) {
+				if (args.Error == null && lvwDownloads.SelectedItems.Count > 0 && lvwDownloads.SelectedItems[0].Tag == download)
+					picImage.Image = Image.FromStream(new MemoryStream(args.Result));
+			};
+			client.DownloadDataAsync(new Uri(download.ImageUrl));
 		}
 
 		private void DownloadStatusChanged(object sender, DownloadEventArgs e)
@@ -291,6 +370,7 @@ namespace IPlayerDownloader
 			btnStart.TabIndex = 7;
 			btnStart.Text = "Start";
 			btnStart.UseVisualStyleBackColor = true;
+			btnStart.Click += new System.EventHandler(this.btnStart_Click);
 			// 
 			// btnPause
 			// 

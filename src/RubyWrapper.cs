@@ -9,7 +9,8 @@ namespace IPlayerDownloader
 {
 	/// <summary>
 	/// Runs an external program and turns its standard error lines into events. Run blocks the
-	/// calling thread until the program exits, a final status line arrives, or an error is thrown.
+	/// calling thread until a final status line arrives, the program and its error stream have
+	/// ended, or an error is thrown.
 	/// </summary>
 	public class RubyWrapper : IDisposable
 	{
@@ -91,9 +92,12 @@ namespace IPlayerDownloader
 				Console.Write(currentLine + "\r\n");
 				if (currentLine == "The programme file is not currently available.") {
 					DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
-					if (!_newProcess.HasExited) _newProcess.Kill();
+					KillIfRunning();
 				} else {
-					while (!_newProcess.HasExited) {
+					OnDownloadStart(new ProgramEventArgs(this.ProgramId));
+					// Lines may still be unread when the program has exited, so the loop reads on
+					// until its error stream has ended too.
+					do {
 						currentLine = _newProcess.StandardError.ReadLine();
 						// Analyze the current line here.
 						if (currentLine != null) {
@@ -121,13 +125,13 @@ namespace IPlayerDownloader
 							if (_newProcess.HasExited)
 								DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
 						}
-					}
+					} while (!_newProcess.HasExited || !_newProcess.StandardError.EndOfStream);
 					
-					if (!_newProcess.HasExited) _newProcess.Kill();
+					KillIfRunning();
 				}
 				
 			} catch (Exception ex) {
-				if (!_newProcess.HasExited) _newProcess.Kill();
+				KillIfRunning();
 				DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
 				throw new Exception("An error occurred running " + exeName + ".", ex);
 			}
@@ -135,7 +139,19 @@ namespace IPlayerDownloader
 		
 		internal void Pause()
 		{
-			if (!_newProcess.HasExited) _newProcess.Kill();
+			KillIfRunning();
+		}
+		
+		/// <summary>
+		/// The program may exit between the check and the kill, and killing it then throws.
+		/// </summary>
+		private void KillIfRunning()
+		{
+			try {
+				if (!_newProcess.HasExited) _newProcess.Kill();
+			} catch (InvalidOperationException) {
+			} catch (Win32Exception) {
+			}
 		}
 		
 		private static void SortOutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
@@ -159,8 +175,8 @@ namespace IPlayerDownloader
 		protected virtual void Dispose(bool disposing) {
 			if (!_disposed) {
 				_disposed = true;
-				if ((disposing && _newProcess != null) && !(_newProcess.HasExited))
-					_newProcess.Kill();
+				if (disposing && _newProcess != null)
+					KillIfRunning();
 			}
 		}
 		#endregion

@@ -5,36 +5,8 @@ using Xunit;
 
 namespace IPlayerDownloader.Tests
 {
-	public class AddTests : IDisposable
+	public class AddTests : WindowTest
 	{
-		private readonly StandIn _site = new StandIn();
-		private readonly MainForm _form;
-		private readonly ListView _list;
-
-		public AddTests()
-		{
-			_form = Ui.Open();
-			_list = Ui.Find<ListView>(_form, "lvwDownloads");
-		}
-
-		public void Dispose()
-		{
-			_form.Dispose();
-			_site.Dispose();
-		}
-
-		private void Add(string url)
-		{
-			Ui.Type(_form, "txtUrl", url);
-			Ui.Click(_form, "btnAdd");
-		}
-
-		private string Row(string programId)
-		{
-			ListViewItem item = _list.Items[programId];
-			return item.SubItems[0].Text + "|" + item.SubItems[1].Text + "|" + item.SubItems[2].Text + "|" + item.SubItems[3].Text;
-		}
-
 		[Fact]
 		public void AddShowsTitlesDurationsAndDetailsAndRemoveTakesTheRowAway()
 		{

@@ -10,7 +10,7 @@ namespace IPlayerDownloader.Tests
 	/// <summary>
 	/// Runs stubs/bbc-iplayer.rb on a free port and points the settings' proxy at it.
 	/// </summary>
-	sealed class StandIn : IDisposable
+	public sealed class StandIn : IDisposable
 	{
 		public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
 		private readonly Process _process;
@@ -37,7 +37,8 @@ namespace IPlayerDownloader.Tests
 
 		public void Dispose()
 		{
-			_process.Kill();
+			if (!_process.HasExited)
+				_process.Kill();
 			_process.WaitForExit();
 		}
 	}

@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace IPlayerDownloader.Tests
+{
+	public class DownloadTests : WindowTest
+	{
+		private void Start(string programId)
+		{
+			_list.SelectedItems.Clear();
+			_list.Items[programId].Selected = true;
+			Ui.Click(_form, "btnStart");
+		}
+
+		[Fact]
+		public void StartDownloadsTheProgrammesOneAfterAnotherIntoTheFolder()
+		{
+			Add("http://www.bbc.co.uk/iplayer/episode/b0000002/x");
+			Add("http://www.bbc.co.uk/iplayer/episode/b0000001/x");
+			_list.Items[0].Selected = true;
+			_list.Items[1].Selected = true;
+			Ui.Click(_form, "btnStart");
+			Ui.WaitFor(() => Status("b0000002") == "Dowloading");
+			Assert.Equal("None", Status("b0000001"));
+			Ui.WaitFor(() => Status("b0000001") == "Complete");
+			Assert.Equal("The Evening News|00:25:00|Complete|100.0 %", Row("b0000002"));
+			Assert.Equal("Nature Watch: Otters|00:30:00|Complete|100.0 %", Row("b0000001"));
+			Assert.Equal(250000, new FileInfo(Path.Combine(_folder, "b0000002.mov")).Length);
+			Assert.Equal(400000, new FileInfo(Path.Combine(_folder, "b0000001.mov")).Length);
+		}
+
+		[Fact]
+		public void WithTheProxyOnAClosedPortTheDownloadEndsNotAvailableAfterThreeTries()
+		{
+			Add("http://www.bbc.co.uk/iplayer/episode/b0000002/x");
+			_site.Dispose();
+			Start("b0000002");
+			Ui.WaitFor(() => Status("b0000002") == "NotAvailable");
+			Assert.Equal(3, _form.Downloads["b0000002"].RetryCount);
+		}
+
+		[Fact]
+		public void RubyWrapperRaisesDownloadCompleteForAProgramThatExitsRightAfterIt()
+		{
+			string script = Path.Combine(_folder, "quick.rb");
+			File.WriteAllText(script, "$stderr.puts 'a', 'b', 'c'\n(0..1000).each { |i| $stderr.print \"\\r%.1f%%\" % (i / 10.0) }\n$stderr.puts\n");
+			int[] completes = Enumerable.Range(0, 10).Select(run => {
+				int complete = 0;
+				using (RubyWrapper wrapper = new RubyWrapper()) {
+					wrapper.Progress += delegate { };
+					wrapper.DownloadNotAvailable += delegate { };
+					wrapper.DownloadComplete += delegate { complete++; };
+					wrapper.Run("ruby", "\"" + script + "\"", 0);
+				}
+				return complete;
+			}).ToArray();
+			Assert.All(completes, complete => Assert.Equal(1, complete));
+		}
+	}
+}
