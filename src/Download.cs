@@ -203,6 +203,7 @@ namespace IPlayerDownloader
 
         public void Pause()
         {
+            Status = DownloadStatus.Paused;
         }
 
     }

@@ -16,6 +16,8 @@ namespace IPlayerDownloader
 	public class MainForm : Form
 	{
 		private readonly object _runLock = new object();
+		private volatile RubyWrapper _wrapper;
+		private volatile bool _closing;
 		private Downloads _downloads = new Downloads();
 		public Downloads Downloads {
 			get { return _downloads; }
@@ -80,8 +82,8 @@ namespace IPlayerDownloader
 		}
 
 		/// <summary>
-		/// Downloads the selected programmes that are new or failed, one after another, on a
-		/// background thread.
+		/// Downloads the selected programmes that are new, failed or paused, one after another, on
+		/// a background thread.
 		/// </summary>
 		private void btnStart_Click(object sender, EventArgs e)
 		{
@@ -97,7 +99,7 @@ namespace IPlayerDownloader
 			Thread worker = new Thread(delegate() {
 				foreach (Download download in selected) {
 					lock (_runLock) {
-						if (download.Status == DownloadStatus.None || download.Status == DownloadStatus.Failed)
+						if (!_closing && (download.Status == DownloadStatus.None || download.Status == DownloadStatus.Failed || download.Status == DownloadStatus.Paused))
 							RunDownload(download, arguments);
 					}
 				}
@@ -108,11 +110,11 @@ namespace IPlayerDownloader
 
 		/// <summary>
 		/// Runs iplayer-dl for the download, again while it is not available and has had fewer
-		/// than three tries.
+		/// than three tries. A paused download resumes from its partial file.
 		/// </summary>
 		private void RunDownload(Download download, string arguments)
 		{
-			download.Status = DownloadStatus.Starting;
+			download.Status = download.Status == DownloadStatus.Paused ? DownloadStatus.Resuming : DownloadStatus.Starting;
 			bool again;
 			do {
 				again = false;
@@ -125,11 +127,15 @@ namespace IPlayerDownloader
 					};
 					wrapper.DownloadComplete += delegate { download.Status = DownloadStatus.Complete; };
 					wrapper.DownloadNotAvailable += delegate {
+						// Pause and closing end the program, which then looks not available.
+						if (download.Status == DownloadStatus.Paused || _closing)
+							return;
 						download.RetryCount++;
 						again = download.RetryCount < 3;
 						if (!again)
 							download.Status = DownloadStatus.NotAvailable;
 					};
+					_wrapper = wrapper;
 					try {
 						wrapper.Run("ruby", arguments + download.ProgramId, 0);
 					} catch (Exception) {
@@ -144,6 +150,28 @@ namespace IPlayerDownloader
 		/// Shows the selected download's summary and loads its image, through the proxy, in the
 		/// background.
 		/// </summary>
+		/// <summary>
+		/// Pauses the selected download that is downloading; it keeps its progress and partial file.
+		/// </summary>
+		private void btnPause_Click(object sender, EventArgs e)
+		{
+			foreach (ListViewItem item in lvwDownloads.SelectedItems) {
+				Download download = (Download)item.Tag;
+				if (download.Status == DownloadStatus.Dowloading) {
+					// Paused first, so that the ended program's output is not taken for a failure.
+					download.Pause();
+					_wrapper.Pause();
+				}
+			}
+		}
+
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			_closing = true;
+			if (_wrapper != null)
+				_wrapper.Dispose();
+		}
+
 		private void lvwDownloads_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			Download download = lvwDownloads.SelectedItems.Count > 0 ? (Download)lvwDownloads.SelectedItems[0].Tag : null;
@@ -171,7 +199,8 @@ namespace IPlayerDownloader
 		private void ShowDownload(Download download)
 		{
 			if (InvokeRequired) {
-				BeginInvoke(new Action<Download>(ShowDownload), download);
+				if (!_closing)
+					BeginInvoke(new Action<Download>(ShowDownload), download);
 				return;
 			}
 			ListViewItem item = lvwDownloads.Items[download.ProgramId];
@@ -381,6 +410,7 @@ namespace IPlayerDownloader
 			btnPause.TabIndex = 8;
 			btnPause.Text = "Pause";
 			btnPause.UseVisualStyleBackColor = true;
+			btnPause.Click += new System.EventHandler(this.btnPause_Click);
 			// 
 			// btnOptions
 			// 
@@ -410,6 +440,7 @@ namespace IPlayerDownloader
 			Controls.Add(btnOptions);
 			Name = "MainForm";
 			Text = "iPlayer Downloader";
+			FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
 			((System.ComponentModel.ISupportInitialize)(picImage)).EndInit();
 			ResumeLayout(false);
 			PerformLayout();

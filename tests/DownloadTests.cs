@@ -1,5 +1,9 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace IPlayerDownloader.Tests
@@ -38,6 +42,29 @@ namespace IPlayerDownloader.Tests
 			Start("b0000002");
 			Ui.WaitFor(() => Status("b0000002") == "NotAvailable");
 			Assert.Equal(3, _form.Downloads["b0000002"].RetryCount);
+		}
+
+		[Fact]
+		public void PauseKeepsThePartialFileAndStartResumesItToTheWholeProgramme()
+		{
+			Add("http://www.bbc.co.uk/iplayer/episode/b0000001/x");
+			Download download = _form.Downloads["b0000001"];
+			ConcurrentQueue<DownloadStatus> statuses = new ConcurrentQueue<DownloadStatus>();
+			download.StatusChanged += (sender, e) => statuses.Enqueue(e.Download.Status);
+			Start("b0000001");
+			Ui.WaitFor(() => download.Progress > 10);
+			Ui.Click(_form, "btnPause");
+			Thread.Sleep(1000);
+			Application.DoEvents();
+			Assert.Equal("Paused", Status("b0000001"));
+			Assert.Equal(0, download.RetryCount);
+			string file = Path.Combine(_folder, "b0000001.mov");
+			Assert.InRange(new FileInfo(file).Length, 1, 399999);
+
+			Ui.Click(_form, "btnStart");
+			Ui.WaitFor(() => Status("b0000001") == "Complete");
+			Assert.Equal("Starting Dowloading Paused Resuming Dowloading Complete", string.Join(" ", statuses));
+			Assert.Equal(Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("b0000001", 50000))), File.ReadAllBytes(file));
 		}
 
 		[Fact]
