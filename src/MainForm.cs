@@ -147,10 +147,6 @@ namespace IPlayerDownloader
 		}
 
 		/// <summary>
-		/// Shows the selected download's summary and loads its image, through the proxy, in the
-		/// background.
-		/// </summary>
-		/// <summary>
 		/// Pauses the selected download that is downloading; it keeps its progress and partial file.
 		/// </summary>
 		private void btnPause_Click(object sender, EventArgs e)
@@ -172,6 +168,10 @@ namespace IPlayerDownloader
 				_wrapper.Dispose();
 		}
 
+		/// <summary>
+		/// Shows the selected download's summary and loads its image, through the proxy, in the
+		/// background.
+		/// </summary>
 		private void lvwDownloads_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			Download download = lvwDownloads.SelectedItems.Count > 0 ? (Download)lvwDownloads.SelectedItems[0].Tag : null;
