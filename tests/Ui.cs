@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Forms;
-using IPlayerDownloader;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
