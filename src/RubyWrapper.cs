@@ -4,6 +4,7 @@ using System.Runtime;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace IPlayerDownloader
 {
@@ -91,7 +92,7 @@ namespace IPlayerDownloader
 				currentLine = _newProcess.StandardError.ReadLine();
 				Console.Write(currentLine + "\r\n");
 				if (currentLine == "The programme file is not currently available.") {
-					DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
+					OnDownloadNotAvailable(new ProgramEventArgs(this.ProgramId));
 					KillIfRunning();
 				} else {
 					OnDownloadStart(new ProgramEventArgs(this.ProgramId));
@@ -105,25 +106,25 @@ namespace IPlayerDownloader
 							double d;
 							// Percent lines become tenths of a percent: "42.5%" gives 425 and
 							// "100.0%" gives 1000.
-							if (double.TryParse(currentLine.Replace("%", string.Empty), out d)) {
+							if (double.TryParse(currentLine.Replace("%", string.Empty), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) {
 								ProgressChangedEventArgs e = new ProgressChangedEventArgs((int) (d * 10), this.ProgramId);
-								Progress(this, e);
+								OnProgress(e);
 							}
 							if (currentLine == "The programme file is not currently available.") {
-								DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
+								OnDownloadNotAvailable(new ProgramEventArgs(this.ProgramId));
 								break;
 							}
 							// Completion needs this exact text, and it has already been reported
 							// as progress 1000 above.
 							if (currentLine == "100.0%") {
-								DownloadComplete(this, new ProgramEventArgs(this.ProgramId));
+								OnDownloadComplete(new ProgramEventArgs(this.ProgramId));
 								break;
 							}
 						} else {
 							// A null line means the error stream has ended. The loop then exits
 							// once the process is seen as exited.
 							if (_newProcess.HasExited)
-								DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
+								OnDownloadNotAvailable(new ProgramEventArgs(this.ProgramId));
 						}
 					} while (!_newProcess.HasExited || !_newProcess.StandardError.EndOfStream);
 					
@@ -132,7 +133,7 @@ namespace IPlayerDownloader
 				
 			} catch (Exception ex) {
 				KillIfRunning();
-				DownloadNotAvailable(this, new ProgramEventArgs(this.ProgramId));
+				OnDownloadNotAvailable(new ProgramEventArgs(this.ProgramId));
 				throw new Exception("An error occurred running " + exeName + ".", ex);
 			}
 		}

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Concurrent;
+using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -67,22 +70,46 @@ namespace IPlayerDownloader.Tests
 			Assert.Equal(Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("b0000001", 50000))), File.ReadAllBytes(file));
 		}
 
-		[Fact]
-		public void RubyWrapperRaisesDownloadCompleteForAProgramThatExitsRightAfterIt()
+		private string QuickProgram()
 		{
 			string script = Path.Combine(_folder, "quick.rb");
 			File.WriteAllText(script, "$stderr.puts 'a', 'b', 'c'\n(0..1000).each { |i| $stderr.print \"\\r%.1f%%\" % (i / 10.0) }\n$stderr.puts\n");
+			return "\"" + script + "\"";
+		}
+
+		[Fact]
+		public void RubyWrapperWithoutOtherSubscribersCompletesAQuickProgramAndReportsAFailedStart()
+		{
+			string program = QuickProgram();
 			int[] completes = Enumerable.Range(0, 10).Select(run => {
 				int complete = 0;
 				using (RubyWrapper wrapper = new RubyWrapper()) {
-					wrapper.Progress += delegate { };
-					wrapper.DownloadNotAvailable += delegate { };
 					wrapper.DownloadComplete += delegate { complete++; };
-					wrapper.Run("ruby", "\"" + script + "\"", 0);
+					wrapper.Run("ruby", program, 0);
 				}
 				return complete;
 			}).ToArray();
 			Assert.All(completes, complete => Assert.Equal(1, complete));
+
+			Exception error = Assert.Throws<Exception>(() => new RubyWrapper().Run("no-such-program", "", 0));
+			Assert.IsType<Win32Exception>(error.InnerException);
+		}
+
+		[Fact]
+		public void RubyWrapperReadsPercentLinesAlikeInACultureWithADecimalComma()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			int highest = 0;
+			try {
+				using (RubyWrapper wrapper = new RubyWrapper()) {
+					wrapper.Progress += (sender, e) => highest = Math.Max(highest, e.ProgressPercentage);
+					wrapper.Run("ruby", QuickProgram(), 0);
+				}
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(1000, highest);
 		}
 	}
 }
