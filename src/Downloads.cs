@@ -76,12 +76,12 @@ namespace IPlayerDownloader
         }
 
         /// <summary>
-        /// Removes only the first match; an unknown id passes null to List.Remove, which finds
-        /// nothing and so leaves the list unchanged.
+        /// Removes only the first match; an unknown id leaves the list unchanged.
         /// </summary>
         public void Remove(string programId)
         {
-            List.Remove(this[programId]);
+            if (this[programId] != null)
+                List.Remove(this[programId]);
         }
 
         private Download GetByName(string programId)

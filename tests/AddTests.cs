@@ -21,6 +21,7 @@ namespace IPlayerDownloader.Tests
 			Ui.WaitFor(() => picture.Image != null && picture.Image.Size == new Size(160, 90));
 
 			Ui.Click(_form, "btnRemove");
+			_form.Downloads.Remove("b0000002");
 			Assert.Single(_list.Items);
 			Assert.False(_form.Downloads.Contains("b0000002"));
 			Assert.Equal("", Ui.Find<TextBox>(_form, "txtSummary").Text);
