@@ -195,7 +195,7 @@ namespace IPlayerDownloader
             string programId = url.Replace(episodeUrl, string.Empty);
             if (url.StartsWith(episodeUrl) && programId.Contains("/"))
                 programId = programId.Substring(0, programId.IndexOf("/"));
-            else
+            else if (!url.StartsWith(episodeUrl))
                 programId = string.Empty;
 
             return programId;

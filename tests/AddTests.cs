@@ -41,16 +41,13 @@ namespace IPlayerDownloader.Tests
 		public void EmptyOrBadUrlsAndDuplicatesAddNothing()
 		{
 			int messages = 0;
-			foreach (string url in new string[] { "", "http://www.example.com/iplayer/b0000001/x", "http://www.bbc.co.uk/iplayer/episode/b0000001" }) {
-				Ui.AnswerNextDialog("Add", message => { messages++; message.Close(); });
-				Add(url);
+			foreach (string url in new string[] { "", "http://www.example.com/iplayer/b0000001/x", "http://www.bbc.co.uk/iplayer/episode/", "http://www.bbc.co.uk/iplayer/episode/b0000001" }) {
+				using (Ui.AnswerNextDialog("Add", message => { messages++; message.Close(); }))
+					Add(url);
 			}
 			Assert.Equal(3, messages);
-			Assert.Empty(_list.Items);
-
-			Add("http://www.bbc.co.uk/iplayer/episode/b0000001/x");
 			Add("http://www.bbc.co.uk/iplayer/episode/b0000001/y");
-			Assert.Single(_list.Items);
+			Assert.Equal("Nature Watch: Otters|00:30:00|None|0.0 %", Row("b0000001"));
 			Assert.Single(_form.Downloads);
 		}
 

@@ -36,8 +36,8 @@ namespace IPlayerDownloader.Tests
 			Find<TextBox>(parent, textBox).Text = text;
 		}
 
-		/// <summary>Runs answer on the next modal dialog with this title once it is shown.</summary>
-		public static void AnswerNextDialog(string title, Action<Form> answer)
+		/// <summary>Runs answer on the next modal dialog with this title once it is shown, until the timer is disposed.</summary>
+		public static System.Windows.Forms.Timer AnswerNextDialog(string title, Action<Form> answer)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
@@ -51,6 +51,7 @@ namespace IPlayerDownloader.Tests
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 
 		/// <summary>Opens Options, lets change fill it in, then presses button (btnOK or btnCancel).</summary>
