@@ -100,6 +100,7 @@ namespace IPlayerDownloader
 			
 			if (res == DialogResult.OK)
 				this.txtDownloadFolder.Text = fbd.SelectedPath;
+			fbd.Dispose();
 		}
 		
 		private void btnCancel_Click(object sender, System.EventArgs e)
