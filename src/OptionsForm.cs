@@ -148,17 +148,17 @@ namespace IPlayerDownloader
 		private System.Windows.Forms.CheckBox chkPassword;
 		private System.Windows.Forms.Panel pnlWebProxyPassword;
 		private System.Windows.Forms.TextBox txtPassword;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblUsername;
 		private System.Windows.Forms.Label lblPassword;
 		private System.Windows.Forms.TextBox txtUsername;
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.TabControl tabControl1;
-		private System.Windows.Forms.TabPage tabPage2;
-		private System.Windows.Forms.TabPage tabPage1;
+		private System.Windows.Forms.TabPage tabMain;
+		private System.Windows.Forms.TabPage tabWebProxy;
 		private System.Windows.Forms.Button btnDownloadFolder;
 		private System.Windows.Forms.TextBox txtDownloadFolder;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label lblDownloadFolder;
 		private System.Windows.Forms.TextBox txtDomain;
 		private System.Windows.Forms.Label lblDomain;
 		private System.Windows.Forms.Panel pnlWebProxy;
@@ -173,25 +173,25 @@ namespace IPlayerDownloader
 			chkPassword = new System.Windows.Forms.CheckBox();
 			pnlWebProxyPassword = new System.Windows.Forms.Panel();
 			txtPassword = new System.Windows.Forms.TextBox();
-			label1 = new System.Windows.Forms.Label();
+			lblUsername = new System.Windows.Forms.Label();
 			lblPassword = new System.Windows.Forms.Label();
 			txtUsername = new System.Windows.Forms.TextBox();
 			btnCancel = new System.Windows.Forms.Button();
 			btnOK = new System.Windows.Forms.Button();
 			tabControl1 = new System.Windows.Forms.TabControl();
-			tabPage2 = new System.Windows.Forms.TabPage();
+			tabMain = new System.Windows.Forms.TabPage();
 			btnDownloadFolder = new System.Windows.Forms.Button();
 			txtDownloadFolder = new System.Windows.Forms.TextBox();
-			label2 = new System.Windows.Forms.Label();
-			tabPage1 = new System.Windows.Forms.TabPage();
+			lblDownloadFolder = new System.Windows.Forms.Label();
+			tabWebProxy = new System.Windows.Forms.TabPage();
 			txtDomain = new System.Windows.Forms.TextBox();
 			lblDomain = new System.Windows.Forms.Label();
 			chkUseProxy = new System.Windows.Forms.CheckBox();
 			pnlWebProxy = new System.Windows.Forms.Panel();
 			pnlWebProxyPassword.SuspendLayout();
 			tabControl1.SuspendLayout();
-			tabPage2.SuspendLayout();
-			tabPage1.SuspendLayout();
+			tabMain.SuspendLayout();
+			tabWebProxy.SuspendLayout();
 			pnlWebProxy.SuspendLayout();
 			SuspendLayout();
 			// 
@@ -241,7 +241,7 @@ namespace IPlayerDownloader
 			// pnlWebProxyPassword
 			// 
 			pnlWebProxyPassword.Controls.Add(txtPassword);
-			pnlWebProxyPassword.Controls.Add(label1);
+			pnlWebProxyPassword.Controls.Add(lblUsername);
 			pnlWebProxyPassword.Controls.Add(lblPassword);
 			pnlWebProxyPassword.Controls.Add(txtUsername);
 			pnlWebProxyPassword.Enabled = false;
@@ -257,14 +257,14 @@ namespace IPlayerDownloader
 			txtPassword.Size = new System.Drawing.Size(188, 20);
 			txtPassword.TabIndex = 5;
 			// 
-			// label1
+			// lblUsername
 			// 
-			label1.AutoSize = true;
-			label1.Location = new System.Drawing.Point(10, 16);
-			label1.Name = "label1";
-			label1.Size = new System.Drawing.Size(58, 13);
-			label1.TabIndex = 5;
-			label1.Text = "Username:";
+			lblUsername.AutoSize = true;
+			lblUsername.Location = new System.Drawing.Point(10, 16);
+			lblUsername.Name = "lblUsername";
+			lblUsername.Size = new System.Drawing.Size(58, 13);
+			lblUsername.TabIndex = 5;
+			lblUsername.Text = "Username:";
 			// 
 			// lblPassword
 			// 
@@ -311,26 +311,26 @@ namespace IPlayerDownloader
 			tabControl1.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom) 
 			            | AnchorStyles.Left) 
 			            | AnchorStyles.Right)));
-			tabControl1.Controls.Add(tabPage2);
-			tabControl1.Controls.Add(tabPage1);
+			tabControl1.Controls.Add(tabMain);
+			tabControl1.Controls.Add(tabWebProxy);
 			tabControl1.Location = new System.Drawing.Point(3, 3);
 			tabControl1.Name = "tabControl1";
 			tabControl1.SelectedIndex = 0;
 			tabControl1.Size = new System.Drawing.Size(363, 286);
 			tabControl1.TabIndex = 8;
 			// 
-			// tabPage2
+			// tabMain
 			// 
-			tabPage2.Controls.Add(btnDownloadFolder);
-			tabPage2.Controls.Add(txtDownloadFolder);
-			tabPage2.Controls.Add(label2);
-			tabPage2.Location = new System.Drawing.Point(4, 22);
-			tabPage2.Name = "tabPage2";
-			tabPage2.Padding = new Padding(3);
-			tabPage2.Size = new System.Drawing.Size(355, 238);
-			tabPage2.TabIndex = 1;
-			tabPage2.Text = "Main";
-			tabPage2.UseVisualStyleBackColor = true;
+			tabMain.Controls.Add(btnDownloadFolder);
+			tabMain.Controls.Add(txtDownloadFolder);
+			tabMain.Controls.Add(lblDownloadFolder);
+			tabMain.Location = new System.Drawing.Point(4, 22);
+			tabMain.Name = "tabMain";
+			tabMain.Padding = new Padding(3);
+			tabMain.Size = new System.Drawing.Size(355, 238);
+			tabMain.TabIndex = 1;
+			tabMain.Text = "Main";
+			tabMain.UseVisualStyleBackColor = true;
 			// 
 			// btnDownloadFolder
 			// 
@@ -349,26 +349,26 @@ namespace IPlayerDownloader
 			txtDownloadFolder.Size = new System.Drawing.Size(207, 20);
 			txtDownloadFolder.TabIndex = 7;
 			// 
-			// label2
+			// lblDownloadFolder
 			// 
-			label2.AutoSize = true;
-			label2.Location = new System.Drawing.Point(11, 20);
-			label2.Name = "label2";
-			label2.Size = new System.Drawing.Size(90, 13);
-			label2.TabIndex = 6;
-			label2.Text = "Download Folder:";
+			lblDownloadFolder.AutoSize = true;
+			lblDownloadFolder.Location = new System.Drawing.Point(11, 20);
+			lblDownloadFolder.Name = "lblDownloadFolder";
+			lblDownloadFolder.Size = new System.Drawing.Size(90, 13);
+			lblDownloadFolder.TabIndex = 6;
+			lblDownloadFolder.Text = "Download Folder:";
 			// 
-			// tabPage1
+			// tabWebProxy
 			// 
-			tabPage1.Controls.Add(pnlWebProxy);
-			tabPage1.Controls.Add(chkUseProxy);
-			tabPage1.Location = new System.Drawing.Point(4, 22);
-			tabPage1.Name = "tabPage1";
-			tabPage1.Padding = new Padding(3);
-			tabPage1.Size = new System.Drawing.Size(355, 260);
-			tabPage1.TabIndex = 0;
-			tabPage1.Text = "Web Proxy";
-			tabPage1.UseVisualStyleBackColor = true;
+			tabWebProxy.Controls.Add(pnlWebProxy);
+			tabWebProxy.Controls.Add(chkUseProxy);
+			tabWebProxy.Location = new System.Drawing.Point(4, 22);
+			tabWebProxy.Name = "tabWebProxy";
+			tabWebProxy.Padding = new Padding(3);
+			tabWebProxy.Size = new System.Drawing.Size(355, 260);
+			tabWebProxy.TabIndex = 0;
+			tabWebProxy.Text = "Web Proxy";
+			tabWebProxy.UseVisualStyleBackColor = true;
 			// 
 			// txtDomain
 			// 
@@ -429,10 +429,10 @@ namespace IPlayerDownloader
 			pnlWebProxyPassword.ResumeLayout(false);
 			pnlWebProxyPassword.PerformLayout();
 			tabControl1.ResumeLayout(false);
-			tabPage2.ResumeLayout(false);
-			tabPage2.PerformLayout();
-			tabPage1.ResumeLayout(false);
-			tabPage1.PerformLayout();
+			tabMain.ResumeLayout(false);
+			tabMain.PerformLayout();
+			tabWebProxy.ResumeLayout(false);
+			tabWebProxy.PerformLayout();
 			pnlWebProxy.ResumeLayout(false);
 			pnlWebProxy.PerformLayout();
 			ResumeLayout(false);
