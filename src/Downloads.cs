@@ -22,7 +22,7 @@ namespace IPlayerDownloader
         /// </summary>
         public Download this[string programId]
         {
-            get { return GetByName(programId); }
+            get { return GetByProgramId(programId); }
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace IPlayerDownloader
                 List.Remove(this[programId]);
         }
 
-        private Download GetByName(string programId)
+        private Download GetByProgramId(string programId)
         {
             Download result = null;
 
