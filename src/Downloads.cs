@@ -86,14 +86,12 @@ namespace IPlayerDownloader
 
         private Download GetByProgramId(string programId)
         {
-            Download result = null;
-
             for (int index = 0; index < this.Count; index++)
             {
                 if (this[index].ProgramId == programId)
                     return this[index];
             }
-            return result;
+            return null;
         }
 
         public void ResetRetryCount()
