@@ -81,7 +81,7 @@ namespace IPlayerDownloader
 				_newProcess.Start();
 				_newProcess.BeginOutputReadLine();
 				
-				string currentLine = "-1";
+				string currentLine;
 
 				// The third error line is the one compared with the unavailable message below, so
 				// all three are read before the loop starts.
