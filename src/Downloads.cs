@@ -80,8 +80,9 @@ namespace IPlayerDownloader
         /// </summary>
         public void Remove(string programId)
         {
-            if (this[programId] != null)
-                List.Remove(this[programId]);
+            Download download = this[programId];
+            if (download != null)
+                List.Remove(download);
         }
 
         private Download GetByProgramId(string programId)
